@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using AbCommons.Io;
 using System.IO;
 using AbCommons.Collections;
-using AbCommons.ConvertHelpers;
 using AbCommons.Internet;
 using AbFlexTrans.Tests;
 using ICSharpCode.SharpZipLib.Zip;

@@ -1,0 +1,4 @@
+namespace AbLiteRegistration
+{
+    public enum RegistrationCodeQualifier { Valid, Invalid, AlreadyRegistered, InvalidEmailAdress, NoInternetConnection }
+}
