@@ -337,7 +337,7 @@ namespace AbLiteRegistration
         public void ClickEmailLinkByCode(string email, string appname, string key)
         {
             string url = null;
-            url = "http://www.regservice.example/a.php?cm=" + email + "&a=" + appName + "&k=" + key;
+            url = "http://www.regservice.example/a.php?cm=" + email + "&a=" + appname + "&k=" + key;
             InternetTools.DownloadURL(url);
         }
 
