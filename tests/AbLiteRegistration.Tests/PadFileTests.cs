@@ -54,6 +54,7 @@ namespace AbLiteRegistration.Tests
         public void EveryLanguageMustBeInThePad()
         {
             Assert.Equal(new[] { "obrotia.de:English [en] not in PAD file" }, Check("GermanPad", Good.Replace("English,", ""), Good).Keys);
+            Assert.Equal(new[] { "obrotia.net:English [en] not in PAD file" }, Check("CommaPad", Good.Replace("English,German", "German, English"), Good.Replace("English,German", "German,,")).Keys);
             Assert.Equal(new[] { "obrotia.net: No languages in PAD file" }, Check("EmptyLanguagePad", Good, Good.Replace("English,German", "")).Keys);
         }
 

@@ -155,7 +155,7 @@ namespace AbFlexTrans.Tests
                   // each language.
                   if (!string.IsNullOrEmpty(LanguagesNode.InnerText))
                   {
-                      List<string> PadLanguages = new List<string>(LanguagesNode.InnerText.ToLower().Split(','));
+                      List<string> PadLanguages = new List<string>(LanguagesNode.InnerText.ToLower().Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
 
                       // Every language known to abflextrans must appear in the PAD. Languages
@@ -175,10 +175,8 @@ namespace AbFlexTrans.Tests
                           foreach (string padLang in PadLanguages)
                           {
                               // This is a substring match. A PAD entry of "german" also counts for
-                              // a longer name that contains it, and an empty entry (from ",,")
-                              // matches every language. Entries are not trimmed, so " german"
-                              // after a comma space matches only names containing that leading
-                              // space.
+                              // a longer name that contains it. Entries are trimmed and empty ones
+                              // (from ",,") dropped, so they can't match every language.
                               if (lang.Contains(padLang))
                               {
                                   Found = true;
