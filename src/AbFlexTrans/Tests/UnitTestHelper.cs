@@ -52,8 +52,8 @@ namespace AbFlexTrans.Tests
             //Problems found
             Dictionary<string, string> Problems = new Dictionary<string, string>();
 
-            bool obrotiaDotComLinkReferenced         = false;
-            bool obrotiaDotComMainWebsiteReferenced = false;
+            bool applicationInfoUrlInvalid = false;
+            bool mainWebsiteUrlInvalid = false;
 
 
             //Validate UrlsInPad
@@ -80,44 +80,44 @@ namespace AbFlexTrans.Tests
 				  xmlDoc.LoadXml(padContents);		
 
                   // Look if the PAD-File has a valid URL in the Application_Info_URL-Tag
-                  #region MyProductApplicationIn_Url Version Check
-                  var MyProductApplicationInfoUrlNodes = xmlDoc.GetElementsByTagName("Application_Info_URL");
-                  if (MyProductApplicationInfoUrlNodes.Count >= 1)
+                  #region Application_Info_URL Check
+                  var ApplicationInfoUrlNodes = xmlDoc.GetElementsByTagName("Application_Info_URL");
+                  if (ApplicationInfoUrlNodes.Count >= 1)
                   {
-                      var websiteUrl = MyProductApplicationInfoUrlNodes[0].InnerText;
+                      var websiteUrl = ApplicationInfoUrlNodes[0].InnerText;
                       if (String.IsNullOrEmpty(websiteUrl) || !InternetTools.IsValidUrl(websiteUrl))
                       {
-                          obrotiaDotComLinkReferenced = true;
+                          applicationInfoUrlInvalid = true;
                       }
                   }
                   else
                   {
-                      obrotiaDotComLinkReferenced = true;  
+                      applicationInfoUrlInvalid = true;  
                   }           
                                       
                   #endregion
 
 
 
-                  #region MainWebsite_Url Version Check
+                  #region Site_Site_URL Check
                   // Check, if the website of the application (so the home page of it, not the PAD url) is a valid URL
                   var MainSiteUrlNodes = xmlDoc.GetElementsByTagName("Site_Site_URL");
 
                   // Site_Site_URL is read only when Application_Info_URL is missing or invalid, so
                   // a problem is reported only when neither element holds a valid URL.
-                  if (obrotiaDotComLinkReferenced)
+                  if (applicationInfoUrlInvalid)
                   {
                       if (MainSiteUrlNodes.Count > 0)
                       {
                           var websiteUrl = MainSiteUrlNodes[0].InnerText;
                           if (String.IsNullOrEmpty(websiteUrl) || !InternetTools.IsValidUrl(websiteUrl))
-                              obrotiaDotComMainWebsiteReferenced = true;
+                              mainWebsiteUrlInvalid = true;
                       }
                       else
-                          obrotiaDotComMainWebsiteReferenced = true;                
+                          mainWebsiteUrlInvalid = true;                
                   }
 
-                  if (obrotiaDotComMainWebsiteReferenced)
+                  if (mainWebsiteUrlInvalid)
                   {
                       Problems.Add("Website references in " + hostUrl + " not valid URLs", "Make sure your PAD under " + padUrl + " has a valid URL mentioned in the Element 'Site_Site_URL' or 'Application_Info_URL', like http://www." + hostUrl + "/" + myAppName.ToLower()+ ".php");
                   }
