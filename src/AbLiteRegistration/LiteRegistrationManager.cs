@@ -20,7 +20,7 @@ namespace AbLiteRegistration
         private AbUserInfo _userInfo;
         private string _uniqueKey;
         /// <summary>
-        /// Contains the cusotmer's user data (can be empty if not yet filled by user). Is filled with the user data from the user info file by default
+        /// Contains the customer's user data (can be empty if not yet filled by user). Is filled with the user data from the user info file by default
         /// </summary>
         public AbUserInfo UserInfo
         {
@@ -277,7 +277,7 @@ namespace AbLiteRegistration
         }
 
         /// <summary>
-        /// requestes an activation link by email from the registration server.
+        /// requests an activation link by email from the registration server.
         /// The words "activation link" are not present in the transmitted url
         /// </summary>
         /// <returns></returns>
